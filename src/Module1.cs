@@ -359,9 +359,9 @@ internal partial class Module1
     int s = 0;
     if (EnsureAtExitReady() == t)
     {
-      // The 128 bytes hold 32 four-byte function pointers. Begin equal to end means the list is
+      // The list has room for 32 function pointers. Begin equal to end means the list is
       // empty.
-      IntPtr i = Marshal.AllocHGlobal(128);
+      IntPtr i = Marshal.AllocHGlobal(32 * sizeof(IntPtr));
       kp = (delegate*<void>*) i.ToPointer();
       ko = kp;
       kn = 32;
@@ -376,7 +376,7 @@ internal partial class Module1
     bool s = true;
     if (EnsureAtExitReady() == s)
     {
-      IntPtr i = Marshal.AllocHGlobal(128);
+      IntPtr i = Marshal.AllocHGlobal(32 * sizeof(IntPtr));
       __onexitbegin_app_domain = (delegate*<void>*) i.ToPointer();
       __onexitend_app_domain = __onexitbegin_app_domain;
       __exit_list_size_app_domain = 32;
