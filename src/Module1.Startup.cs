@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Threading;
 
 // The module's runtime state, and its start and stop for CrtWrapper.
 internal partial class Module1
