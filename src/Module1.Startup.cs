@@ -61,9 +61,9 @@ internal partial class Module1
     ResetSecondaryProgress();
     ResetCleanupProgress();
     ResetMainProgress();
-    if (NeedsNativeExit())
+    if (NeedsInitialization())
     {
-      ReportInitFailure(i);
+      InitializeDefaultAppDomain(i);
     }
     SetErrorMessage((cs*) i, "The C++ module failed to load during appdomain initialization.\n");
     _initatexit_app_domain();
@@ -76,7 +76,7 @@ internal partial class Module1
   {
     if (qf() && !kd && kr == 0)
     {
-      if (!CanSkipNativeInit())
+      if (!IsSafeForManagedCode())
       {
         throw new InvalidOperationException("Managed code cannot start the native part inside DllMain.");
       }

@@ -91,7 +91,7 @@ internal partial class Module1
     Marshal.FreeHGlobal(t);
   }
 
-  internal static bool CanSkipNativeInit()
+  internal static bool IsSafeForManagedCode()
   {
     unsafe
     {
@@ -112,13 +112,13 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe int KeepAliveCookie(void* cookie)
+  internal static unsafe int DoNothing(void* cookie)
   {
     GC.KeepAlive(int.MaxValue);
     return 0;
   }
 
-  internal static bool NeedsNativeExit()
+  internal static bool NeedsInitialization()
   {
     unsafe
     {
@@ -182,7 +182,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void ReportInitFailure(b.LanguageSupport* i)
+  internal static unsafe void InitializeDefaultAppDomain(b.LanguageSupport* i)
   {
     SetErrorMessage((cs*) i, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
     qh();
