@@ -85,31 +85,23 @@ internal partial class Module1
     // The ANSI copy is freed right after assignment, so the native block must not keep this
     // pointer.
     IntPtr @as = Marshal.StringToHGlobalAnsi(s);
-    sbyte* i = (sbyte*) @as.ToPointer();
-    AssignFromString(os, i);
-    IntPtr t = new IntPtr((void*) i);
-    Marshal.FreeHGlobal(t);
+    AssignFromString(os, (sbyte*) @as.ToPointer());
+    Marshal.FreeHGlobal(@as);
   }
 
   internal static bool IsSafeForManagedCode()
   {
-    unsafe
+    // Returns true when the dllmain reason is still unset or the vcclrit reason is set.
+    // Otherwise it returns true only when the dllmain reason is neither 0 nor 1.
+    if (__native_dllmain_reason == uint.MaxValue)
     {
-      // Returns true when the dllmain reason is still unset or the vcclrit reason is set.
-      // Otherwise it returns true only when the dllmain reason is neither 0 nor 1.
-      int s = (__native_dllmain_reason != uint.MaxValue) ? 1 : 0;
-      if ((s == 0))
-      {
-        return true;
-      }
-      int t = (__native_vcclrit_reason != uint.MaxValue) ? 1 : 0;
-      if ((t != 0))
-      {
-        return true;
-      }
-      int i = ((__native_dllmain_reason != 1) & (__native_dllmain_reason != 0)) ? 1 : 0;
-      return i != 0;
+      return true;
     }
+    if (__native_vcclrit_reason != uint.MaxValue)
+    {
+      return true;
+    }
+    return __native_dllmain_reason != 1 && __native_dllmain_reason != 0;
   }
 
   internal static unsafe int DoNothing(void* cookie)
@@ -120,66 +112,42 @@ internal partial class Module1
 
   internal static bool NeedsInitialization()
   {
-    unsafe
-    {
-      return qe() && !kb || qf() && !kd && (int) kr == 0;
-    }
+    return qe() && !kb || qf() && !kd && kr == 0;
   }
 
   internal static void ClearExitCallbackArmed()
   {
-    unsafe
-    {
-      ExitCallbackArmed = 0;
-    }
+    ExitCallbackArmed = 0;
   }
 
   internal static void ClearExitGuard()
   {
-    unsafe
-    {
-      ExitGuard = 0;
-    }
+    ExitGuard = 0;
   }
 
   internal static void ClearShutdownPending()
   {
-    unsafe
-    {
-      ShutdownPending = false;
-    }
+    ShutdownPending = false;
   }
 
   internal static void ResetWorkProgress()
   {
-    unsafe
-    {
-      WorkProgress = 0;
-    }
+    WorkProgress = 0;
   }
 
   internal static void ResetSecondaryProgress()
   {
-    unsafe
-    {
-      SecondaryProgress = 0;
-    }
+    SecondaryProgress = 0;
   }
 
   internal static void ResetCleanupProgress()
   {
-    unsafe
-    {
-      CleanupProgress = 0;
-    }
+    CleanupProgress = 0;
   }
 
   internal static void ResetMainProgress()
   {
-    unsafe
-    {
-      MainProgress = 0;
-    }
+    MainProgress = 0;
   }
 
   internal static unsafe void InitializeDefaultAppDomain(b.LanguageSupport* i)
@@ -195,7 +163,7 @@ internal partial class Module1
     RegisterUnloadHandler(new EventHandler(Module1.OnAppDomainUnload));
   }
 
-  internal static unsafe void RunAppExitCallback()
+  internal static void RunAppExitCallback()
   {
     _app_exit_callback();
   }
@@ -218,20 +186,17 @@ internal partial class Module1
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), PrePrepareMethod]
   internal static void OnAppDomainUnload(object source, EventArgs arguments)
   {
-    unsafe
+    // The exchange to 1 lets only one caller run the exit callback, even if unload is raised
+    // concurrently.
+    if ((ExitCallbackArmed != 0) && (Interlocked.Exchange(ref ExitGuard, 1) == 0))
     {
-      // The exchange to 1 lets only one caller run the exit callback, even if unload is raised
-      // concurrently.
-      if ((ExitCallbackArmed != 0) && (Interlocked.Exchange(ref ExitGuard, 1) == 0))
+      // The decrement comes before the callback, and only the caller that brings ke to zero runs
+      // qy.
+      bool i = Interlocked.Decrement(ref ke) == 0;
+      _app_exit_callback();
+      if (i)
       {
-        // The decrement comes before the callback, and only the caller that brings ke to zero runs
-        // qy.
-        bool i = Interlocked.Decrement(ref ke) == 0;
-        _app_exit_callback();
-        if (i)
-        {
-          qy();
-        }
+        qy();
       }
     }
   }
@@ -247,13 +212,11 @@ internal partial class Module1
       {
         qy();
       }
-      return;
     }
     catch (Exception s)
     {
       // A failure during cleanup is chained to the original exception rather than replacing it.
       ChainException(innerException, s);
-      return;
     }
   }
 
@@ -278,7 +241,6 @@ internal partial class Module1
         s = true;
       }
       qv(i);
-      return;
     }
     catch (Exception t)
     {
@@ -287,7 +249,6 @@ internal partial class Module1
         CleanupAfterFailure(i, t);
       }
       ReportError(GetErrorMessage((cs*) i), t);
-      return;
     }
   }
 
@@ -343,7 +304,7 @@ internal partial class Module1
   }
 
   [DebuggerStepThrough]
-  internal static unsafe bool EnsureAtExitReady()
+  internal static bool EnsureAtExitReady()
   {
     if (!rk())
     {
@@ -355,14 +316,12 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe int _initatexit_m()
   {
-    bool t = true;
     int s = 0;
-    if (EnsureAtExitReady() == t)
+    if (EnsureAtExitReady())
     {
       // The list has room for 32 function pointers. Begin equal to end means the list is
       // empty.
-      IntPtr i = Marshal.AllocHGlobal(32 * sizeof(IntPtr));
-      kp = (delegate*<void>*) i.ToPointer();
+      kp = Marshal.AllocHGlobal(32 * sizeof(IntPtr)).ToPointer();
       ko = kp;
       kn = 32;
       s = 1;
@@ -373,11 +332,9 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe int _initatexit_app_domain()
   {
-    bool s = true;
-    if (EnsureAtExitReady() == s)
+    if (EnsureAtExitReady())
     {
-      IntPtr i = Marshal.AllocHGlobal(32 * sizeof(IntPtr));
-      __onexitbegin_app_domain = (delegate*<void>*) i.ToPointer();
+      __onexitbegin_app_domain = Marshal.AllocHGlobal(32 * sizeof(IntPtr)).ToPointer();
       __onexitend_app_domain = __onexitbegin_app_domain;
       __exit_list_size_app_domain = 32;
     }
@@ -392,8 +349,7 @@ internal partial class Module1
     uint s = *(uint*) i;
     if (s != 0)
     {
-      IntPtr t = (IntPtr) s;
-      return (ValueType) GCHandle.FromIntPtr(t);
+      return GCHandle.FromIntPtr((IntPtr) s);
     }
     return null;
   }
@@ -407,10 +363,7 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
   {
-    ModuleHandle t = GetModuleHandle();
     // The pointer value is used as a metadata token and resolved within this module.
-    RuntimeMethodHandle s = t.ResolveMethodHandle((int) methodToken);
-    IntPtr i = s.GetFunctionPointer();
-    return (delegate*<void*>) i.ToPointer();
+    return (delegate*<void*>) GetModuleHandle().ResolveMethodHandle((int) methodToken).GetFunctionPointer().ToPointer();
   }
 }
